@@ -113,12 +113,12 @@ internal interface IStoreEntry
     /// <summary>
     /// .A quick way to tell if this plugin is installed
     /// </summary>
-    bool IsInstalled { get; }
+    bool IsInstalled { get; set; }
 
     /// <summary>
     /// The version of the plugin that is installed (if it is installed)
     /// </summary>
-    string InstalledVersion { get; }
+    string InstalledVersion { get; set; }
 
     /// <summary>
     /// Does the install version differ from the store version (if both exist)
@@ -134,7 +134,7 @@ internal interface IStoreEntry
     /// <summary>
     /// When was this plugin downloaded (if known)
     /// </summary>
-    DateTime? InstalledDate { get; }
+    DateTime? InstalledDate { get; set; }
 
     /// <summary>
     /// Is the plugin currently enabled (if installed)

@@ -4,8 +4,10 @@ namespace StorePlugin.Stores;
 
 internal partial class CurseForgeStore : StoreBase
 {
-    public CurseForgeStore(IApplicationWrapper app, IRunningTasksManager tasks) : base(app, tasks)
+    public CurseForgeStore(IApplicationWrapper app, IRunningTasksManager tasks, IDataStoreProvider datastore) : base(app, tasks, datastore)
     {
+        // The service answers only requests that carry an API key.
+        HttpClient.DefaultRequestHeaders.Add("x-api-key", Environment.GetEnvironmentVariable("CURSEFORGE_API_KEY") ?? string.Empty);
     }
 
     /// <summary>

@@ -4,8 +4,10 @@ namespace StorePlugin.Stores;
 
 internal partial class ModrinthStore : StoreBase
 {
-    public ModrinthStore(IApplicationWrapper app, IRunningTasksManager tasks) : base(app, tasks)
+    public ModrinthStore(IApplicationWrapper app, IRunningTasksManager tasks, IDataStoreProvider datastore) : base(app, tasks, datastore)
     {
+        // Modrinth asks its clients to name themselves.
+        HttpClient.DefaultRequestHeaders.UserAgent.ParseAdd(UserAgent);
     }
 
     /// <summary>

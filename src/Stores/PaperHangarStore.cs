@@ -4,7 +4,7 @@ namespace StorePlugin.Stores;
 
 internal partial class PaperHangarStore : StoreBase
 {
-    public PaperHangarStore(IApplicationWrapper app, IRunningTasksManager tasks) : base(app, tasks)
+    public PaperHangarStore(IApplicationWrapper app, IRunningTasksManager tasks, IDataStoreProvider datastore) : base(app, tasks, datastore)
     {
     }
 
