@@ -28,9 +28,8 @@ public class Settings : SettingStore
         public bool ShutdownAppBeforeInstall = false;
         public List<AvailableStore> ActiveStores = new List<AvailableStore>();
         /// <summary>
-        /// Evaluated lazily. None, or any value without a case here, throws
-        /// InvalidOperationException when enumerated. A new AvailableStore member needs a matching
-        /// case.
+        /// Evaluated lazily. None, or any value without a case here, is passed over. A new
+        /// AvailableStore member needs a matching case.
         /// </summary>
         internal IEnumerable<Type> ActiveStoreTypes => ActiveStores.Select(
             store => store switch
@@ -40,7 +39,7 @@ public class Settings : SettingStore
                 AvailableStore.Minecraft_Hangar => typeof(Stores.PaperHangarStore),
                 AvailableStore.CurseForge => typeof(Stores.CurseForgeStore),
 
-                _ => throw new InvalidOperationException()
+                _ => null
             }).Where(type => type is not null);
     }
     public StoreSettings Stores = new StoreSettings();

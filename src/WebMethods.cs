@@ -7,11 +7,13 @@ namespace StorePlugin;
 internal class WebMethods : WebMethodsBase
 {
     private Dictionary<string, StoreBase> stores;
+    private readonly Settings settings;
 
     public WebMethods(Dictionary<string, StoreBase> stores, Settings settings)
     {
         // Holds the same dictionary PluginMain fills, not a copy.
         this.stores = stores;
+        this.settings = settings;
     }
 
     #region Permissions
@@ -69,6 +71,10 @@ internal class WebMethods : WebMethodsBase
     public Task<RunningTask> InstallStoreEntry(string StoreName, string EntryId)
     {
         var store = stores[StoreName];
+        if (settings.Stores.ShutdownAppBeforeInstall)
+        {
+            store.App.Stop();
+        }
         // Returns the running task for the install rather than waiting for it to finish.
         return store.InstallEntry(EntryId);
     }
