@@ -60,8 +60,8 @@ public class StoreTests
     [InlineData("ModrinthStore", "AbCd1234", "Questline", "mods/questline-1.2.0.jar", "1.2.0")]
     [InlineData("ModrinthStore", "MnOp3456", "ChestShops", "plugins/chestshops-2.5.0.jar", "2.5.0")]
     [InlineData("PaperHangarStore", "AdminPanel", "AdminPanel", "plugins/AdminPanel-2.3.0.jar", "2.3.0")]
-    [InlineData("CurseForgeStore", "2001", "Biomes", "mods/BiomesGalore-2.0.0.jar", "Biomes Galore 2.0.0")]
-    [InlineData("CurseForgeStore", "2004", "Admin", "plugins/AdminToolkit-3.0.2.jar", "Admin Toolkit 3.0.2")]
+    [InlineData("CurseForgeStore", "2001", "Biomes", "mods/BiomesGalore-2.0.0.jar", "2.0.0")]
+    [InlineData("CurseForgeStore", "2004", "Admin", "plugins/AdminToolkit-3.0.2.jar", "3.0.2")]
     public async Task Installs_an_entry_into_the_server_folder(string store, string id, string name, string file, string version)
     {
         var host = Fixture.Host();

@@ -49,7 +49,7 @@ public static partial class StoreServer
             new
             {
                 id = m.FileId,
-                displayName = $"{m.Name} {m.Version}",
+                displayName = m.Version,
                 fileName = m.FileName,
                 fileLength = Jar(m.Name, m.Version).Length,
                 downloadUrl = m.Distributable ? $"{BaseUrl(request)}/curseforge/files/{m.FileId}/{m.FileName}" : null,
