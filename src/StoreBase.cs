@@ -37,6 +37,8 @@ internal abstract class StoreBase : IStoreInfo
 
     protected readonly IDataStoreProvider datastore;
 
+    protected const string UserAgent = "CaldaNix/AMP_DLM";
+
     /// <summary>
     /// Where the InstalledItem's files lie, below App.BaseDirectory.
     /// </summary>
@@ -79,7 +81,7 @@ internal abstract class StoreBase : IStoreInfo
         return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
     }
 
-    public virtual Task<ActionResult> DeleteEntry(string id)
+    public Task<ActionResult> DeleteEntry(string id)
     {
         InstalledItem installItem = FindInstalledItem(id);
         if (installItem == null)
@@ -129,7 +131,7 @@ internal abstract class StoreBase : IStoreInfo
         return datastore.Table<InstalledItem>().Any(i => i.EntryId == id && i.StoreName == Id);
     }
 
-    public virtual async Task<PagedStoreRecords> GetInstalledEntries()
+    public async Task<PagedStoreRecords> GetInstalledEntries()
     {
         var installedIds = datastore.Get<InstalledItem>(i => i.StoreName == Id).Select(i => i.EntryId);
         List<IStoreEntry> result = [];
@@ -144,7 +146,7 @@ internal abstract class StoreBase : IStoreInfo
         return PagedStoreRecords.From(result);
     }
 
-    public virtual async Task<PagedStoreRecords> GetUpdates()
+    public async Task<PagedStoreRecords> GetUpdates()
     {
         var installed = await GetInstalledEntries();
         return PagedStoreRecords.From(installed.Records.Where(e => e.UpdateAvailable).ToList());
@@ -156,7 +158,7 @@ internal abstract class StoreBase : IStoreInfo
         return datastore.Table<InstalledItem>().FirstOrDefault(i => i.EntryId == id && i.StoreName == Id);
     }
 
-    public virtual async Task<RunningTask> InstallEntry(string id)
+    public async Task<RunningTask> InstallEntry(string id)
     {
         var entry = await GetEntry(id);
         if (entry == null)
@@ -212,8 +214,6 @@ internal abstract class StoreBase : IStoreInfo
         return ActionResult.Success;
     }
 
-    protected const string UserAgent = "CaldaNix/AMP_DLM";
-
     // Save installed item info to datastore
     protected void RecordInstall(IStoreEntry entry, List<string> installedFiles)
     {
@@ -234,7 +234,7 @@ internal abstract class StoreBase : IStoreInfo
         datastore.Add(installedItem);
     }
 
-    public virtual async Task<RunningTask> UpdateEntry(string id)
+    public async Task<RunningTask> UpdateEntry(string id)
     {
         if (!IsInstalled(id))
         {
@@ -251,12 +251,12 @@ internal abstract class StoreBase : IStoreInfo
         return await InstallEntry(id);
     }
 
-    public virtual Task SetEntryEnabled(string id, bool enabled)
+    public Task SetEntryEnabled(string id, bool enabled)
     {
         throw new NotSupportedException($"{Name} cannot enable or disable entries.");
     }
 
-    public virtual Task SetEntryAutoUpdate(string id, bool autoUpdate)
+    public Task SetEntryAutoUpdate(string id, bool autoUpdate)
     {
         throw new NotSupportedException($"{Name} cannot update entries automatically.");
     }
