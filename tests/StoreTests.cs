@@ -55,7 +55,7 @@ public class StoreTests
     }
 
     [Theory]
-    [InlineData("SpigetStore", "1001", "ChatGuard", "plugins/download?version=11", "000003e9-0000-4000-8000-00000000000b")]
+    [InlineData("SpigetStore", "1001", "ChatGuard", "plugins/1001.jar", "000003e9-0000-4000-8000-00000000000b")]
     [InlineData("SpigetStore", "1004", "BackupKit", "plugins/BackupKit.jar", "000003ec-0000-4000-8000-000000000029")]
     [InlineData("ModrinthStore", "AbCd1234", "Questline", "mods/questline-1.2.0.jar", "1.2.0")]
     [InlineData("ModrinthStore", "MnOp3456", "ChestShops", "plugins/chestshops-2.5.0.jar", "2.5.0")]
@@ -68,10 +68,12 @@ public class StoreTests
 
         var task = (RunningTask)await host.Invoke("InstallStoreEntry", store, id);
         var entry = (await host.Call("SearchStore", store, name))["Records"].Single(e => (string)e["Id"] == id);
+        var recorded = new SqliteDataStore(Path.Combine(host.App.BaseDirectory, "store.db")).Table<InstalledItem>().Single(i => i.EntryId == id);
 
         Assert.Equal((TaskState.Finished, ""), (task.State, task.Message));
         Assert.True(File.Exists(Path.Combine(host.App.BaseDirectory, file)), file);
         Assert.Equal((true, version), ((bool)entry["IsInstalled"], (string)entry["InstalledVersion"]));
+        Assert.Contains(recorded.EntryInstalledFiles, f => file.EndsWith(f));
     }
 
     [Theory]
@@ -98,10 +100,10 @@ public class StoreTests
 
         var reinstall = (RunningTask)await host.Invoke("InstallStoreEntry", "SpigetStore", "1001");
         var installed = await host.Call("GetStoreEntriesForCategory", "SpigetStore", "__INSTALLED__");
-        var popular = await host.Call("GetStoreEntriesForCategory", "SpigetStore", "__POPULAR__", "0", "3");
+        var popular = await host.Call("GetStoreEntriesForCategory", "SpigetStore", "__POPULAR__", "1", "3");
 
         Assert.StartsWith("Updating ChatGuard to ", reinstall.Name);
         Assert.Equal(["1001", "1005"], installed["Records"].Select(e => (string)e["Id"]).Order());
-        Assert.Equal([15000, 9100, 5200], popular["Records"].Select(e => (int)e["DownloadCount"]));
+        Assert.Equal([3000, 2600, 800], popular["Records"].Select(e => (int)e["DownloadCount"]));
     }
 }

@@ -90,7 +90,7 @@ public class SpigetResource
     public  bool Premium { get; set; } = false;
 
     [JsonProperty("price")]
-    public  int Price { get; set; } = 0;
+    public  decimal Price { get; set; } = 0;
 
     [JsonProperty("currency")]
     public string Currency { get; set; } = string.Empty;
@@ -377,7 +377,7 @@ class SpigetStore : StoreBase
         }
         else if (categoryId == PopularMetaCategory)
         {
-            url = $"{ServerBaseURI}resources?size={pageSize}&sort=-downloads";
+            url = $"{ServerBaseURI}resources?page={page}&size={pageSize}&sort=-downloads";
         }
         else
         {
@@ -455,7 +455,8 @@ class SpigetStore : StoreBase
             return ActionResult.FailureReason($"No download URL for entry {entry.Name}");
         }
 
-        var fname = Path.GetFileName(entry.DownloadUrl);
+        // a SpiGet download URL ends in "download?version=N", which names no file
+        var fname = entry.res.File.Type == "external" ? Path.GetFileName(entry.DownloadUrl.Split('?')[0]) : entry.Id + entry.res.File.Type;
 
         // download file
         var ext = entry.res.File.Type == "external"
@@ -483,9 +484,14 @@ class SpigetStore : StoreBase
             try
             {
                 await Utilities.ExtractZipArchiveAsync(tempPath, pluginsDir, null, null, null, true);
+                using (var archive = ZipFile.OpenRead(tempPath))
+                {
+                    InstalledFiles.AddRange(archive.Entries.Where(f => f.Name.Length > 0).Select(f => f.FullName));
+                }
             }
             catch (Exception e)
             {
+                File.Delete(tempPath);
                 return ActionResult.FailureReason($"Failed to extract {entry.Name}: {e.Message}");
             }
         }

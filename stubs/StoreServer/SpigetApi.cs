@@ -4,7 +4,7 @@ namespace StoreServer;
 
 public static partial class StoreServer
 {
-    record SpigetResource(int Id, string Name, string Tag, int Category, int Downloads, int VersionId, string Version, string Type);
+    record SpigetResource(int Id, string Name, string Tag, int Category, int Downloads, int VersionId, string Version, string Type, decimal Price = 0);
 
     static readonly (int Id, string Name)[] SpigetCategories =
     [
@@ -17,7 +17,7 @@ public static partial class StoreServer
     static readonly SpigetResource[] SpigetResources =
     [
         new(1001, "ChatGuard", "Keeps chat clean", 14, 5200, 11, "1.4.0", ".jar"),
-        new(1002, "ChatColors", "Colours in chat", 14, 800, 21, "2.0.1", ".jar"),
+        new(1002, "ChatColors", "Colours in chat", 14, 800, 21, "2.0.1", ".jar", 4.99m),
         new(1003, "WorldTools", "Edit worlds in game", 15, 9100, 31, "7.2.0", ".jar"),
         new(1004, "BackupKit", "Scheduled world backups", 15, 3000, 41, "3.1.0", ".zip"),
         new(1005, "TeleportPlus", "Homes and warps", 4, 15000, 51, "5.0.0", ".jar"),
@@ -37,9 +37,9 @@ public static partial class StoreServer
         category = new { id = r.Category },
         version = new { id = r.VersionId, uuid = $"{r.Id:x8}-0000-4000-8000-{r.VersionId:x12}" },
         rating = new { count = r.Downloads / 250, average = 4.5 },
-        premium = false,
-        price = 0,
-        currency = "",
+        premium = r.Price > 0,
+        price = r.Price,
+        currency = r.Price > 0 ? "EUR" : "",
         external = false,
         testedVersions = new[] { "1.20", "1.21" },
         links = new Dictionary<string, string>(),
