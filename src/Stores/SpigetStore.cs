@@ -328,14 +328,14 @@ class SpigetStore : StoreBase
             return Array.Empty<IStoreCategory>();
         }
 
-        var spigetVMs = JsonConvert.DeserializeObject<IEnumerable<SpigetCategory>>(await response.Content.ReadAsStringAsync());
-        if (spigetVMs == null)
+        var spigetCategories = JsonConvert.DeserializeObject<IEnumerable<SpigetCategory>>(await response.Content.ReadAsStringAsync());
+        if (spigetCategories == null)
         {
             return Array.Empty<IStoreCategory>();
         }
 
         // replace missing icons with hints
-        foreach (var cat in spigetVMs.Where(c => string.IsNullOrWhiteSpace(c.IconName)))
+        foreach (var cat in spigetCategories.Where(c => string.IsNullOrWhiteSpace(c.IconName)))
         {
             if (CategoryIconHints.TryGetValue(cat.Name, out var iconHint))
             {
@@ -344,7 +344,7 @@ class SpigetStore : StoreBase
         }
 
         // convert to store categories
-        var cats = spigetVMs.Select(StoreCategoryVM.CreateFrom).ToList();
+        var cats = spigetCategories.Select(StoreCategoryVM.CreateFrom).ToList();
 
         // add "popular" meta-category
         cats.Insert(0, new StoreCategoryVM()
@@ -397,26 +397,26 @@ class SpigetStore : StoreBase
     /// </summary>
     private async Task<PagedStoreRecords> FetchPage(string url)
     {
-        var response = HttpClient.GetAsync(url);
-        if (!response.Result.IsSuccessStatusCode)
+        var response = await HttpClient.GetAsync(url);
+        if (!response.IsSuccessStatusCode)
         {
             return PagedStoreRecords.Empty;
         }
 
-        int resultTotalCount = int.Parse(response.Result.Headers.GetValues("X-Total").FirstOrDefault() ?? "0");
-        int resultPageSize = int.Parse(response.Result.Headers.GetValues("X-Page-Size").FirstOrDefault() ?? "0");
-        int resultPage = int.Parse(response.Result.Headers.GetValues("X-Page-Index").FirstOrDefault() ?? "0");
+        int resultTotalCount = int.Parse(response.Headers.GetValues("X-Total").FirstOrDefault() ?? "0");
+        int resultPageSize = int.Parse(response.Headers.GetValues("X-Page-Size").FirstOrDefault() ?? "0");
+        int resultPage = int.Parse(response.Headers.GetValues("X-Page-Index").FirstOrDefault() ?? "0");
 
-        var entries = JsonConvert.DeserializeObject<IEnumerable<SpigetResource>>(await response.Result.Content.ReadAsStringAsync());
-        if (entries == null)
+        var resources = JsonConvert.DeserializeObject<IEnumerable<SpigetResource>>(await response.Content.ReadAsStringAsync());
+        if (resources == null)
         {
             return PagedStoreRecords.Empty;
         }
 
-        var x = entries.Select(SpigetEntry.From).ToList();
+        var storeEntries = resources.Select(SpigetEntry.From).ToList();
         // Populate install status for all entries
-        x.ForEach(PopulateInstallInfo);
-        return new PagedStoreRecords(resultTotalCount, resultPage, resultPageSize, x);
+        storeEntries.ForEach(PopulateInstallInfo);
+        return new PagedStoreRecords(resultTotalCount, resultPage, resultPageSize, storeEntries);
     }
 
     public override async Task<IStoreEntry> GetEntry(string id)
@@ -475,7 +475,7 @@ class SpigetStore : StoreBase
         }
 
         // if zip file, extract to plugins folder
-        List<string> InstalledFiles = new();
+        List<string> installedFiles = new();
         if (ext.Equals(".zip", StringComparison.OrdinalIgnoreCase))
         {
             var pluginsDir = Path.Combine(App.BaseDirectory, PluginsDir);
@@ -486,7 +486,7 @@ class SpigetStore : StoreBase
                 await Utilities.ExtractZipArchiveAsync(tempPath, pluginsDir, null, null, null, true);
                 using (var archive = ZipFile.OpenRead(tempPath))
                 {
-                    InstalledFiles.AddRange(archive.Entries.Where(f => f.Name.Length > 0).Select(f => f.FullName));
+                    installedFiles.AddRange(archive.Entries.Where(f => f.Name.Length > 0).Select(f => f.FullName));
                 }
             }
             catch (Exception e)
@@ -500,14 +500,14 @@ class SpigetStore : StoreBase
             Directory.CreateDirectory(Path.Combine(App.BaseDirectory, PluginsDir));
             var dest = Path.Combine(App.BaseDirectory, PluginsDir, fname);
             File.Move(tempPath, dest, true);
-            InstalledFiles.Add(fname);
+            installedFiles.Add(fname);
             if (OperatingSystem.IsWindows())
             {
                 File.SetAttributes(dest, FileAttributes.Normal); // Reset file attributes (previously temp -> normal)
             }
         }
 
-        RecordInstall(entry, InstalledFiles);
+        RecordInstall(entry, installedFiles);
 
         File.Delete(tempPath); // always
         return ActionResult.Success;
