@@ -24,7 +24,7 @@ public class InstalledItem
     public string EntryId { get; set; } = string.Empty;
 
     //The list of paths that got populated on install 
-    [TextBlob($"{nameof(EntryInstalledFilesBlob)}")]
+    [TextBlob(nameof(EntryInstalledFilesBlob))]
     public List<string> EntryInstalledFiles { get; set; } = new();
     public string EntryInstalledFilesBlob { get; set; } = string.Empty;
 

@@ -168,7 +168,7 @@ internal abstract class StoreBase : IStoreInfo
 
         var taskName = entry.IsInstalled ? "Updating " + entry.Name + " to " + entry.Version : "Installing " + entry.Name + " " + entry.Version;
 
-        var task = RunningTasks.CreateTask(taskName, string.Empty, false, true, false).RunAsync(async (task) =>
+        return RunningTasks.CreateTask(taskName, string.Empty, false, true, false).RunAsync(async (task) =>
         {
             try
             {
@@ -188,8 +188,6 @@ internal abstract class StoreBase : IStoreInfo
                 task.End(TaskState.Failed, "Failed to install " + entry.Name + ": " + ex.Message);
             }
         });
-
-        return task;
     }
 
     /// <summary>

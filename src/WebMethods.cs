@@ -59,7 +59,7 @@ internal class WebMethods : WebMethodsBase
     public Task<PagedStoreRecords> SearchStore(string StoreName, string SearchQuery, int page = 0, int pageSize = 50)
     {
         var store = stores[StoreName];
-        return store.Search(new EmptyStoreEntryType(), SearchQuery, page, pageSize);
+        return store.Search(EmptyStoreEntryType.Instance, SearchQuery, page, pageSize);
     }
 
 
