@@ -13,7 +13,7 @@ internal interface IStoreEntry
     string Id { get; } //: unique
 
     /// <summary>
-    /// The alpha-numeric unique ID dor this plugin entry used in URLs
+    /// The alpha-numeric unique ID for this plugin entry used in URLs
     /// </summary>
     string Slug { get; }
 
@@ -111,7 +111,7 @@ internal interface IStoreEntry
     //Info from the app itself
 
     /// <summary>
-    /// .A quick way to tell if this plugin is installed
+    /// A quick way to tell if this plugin is installed
     /// </summary>
     bool IsInstalled { get; set; }
 
